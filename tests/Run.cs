@@ -6,6 +6,13 @@ static class Run
 {
     public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
     /// <summary>Runs an .exe of the build under mono, as a user starts it, and returns its output lines.</summary>
     public static string[] Mono(string exe, string arguments)
     {

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using NetCopyBook;
+using Samples;
+using Xunit;
+
+public class CopyBookTests
+{
+    const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
+
+    /// <summary>The members of a type with these names, by their ToString() text, as a caller selects them.</summary>
+    public static List<string> Members(Type type, params string[] names)
+    {
+        return type.GetMembers(All).Where(m => names.Contains(m.Name)).Select(m => m.ToString()).ToList();
+    }
+
+    [Fact]
+    public void WritesTheSelectedMembersOfAClassAndAnEnum()
+    {
+        string def = Path.Combine(Run.NewFolder(), "Tests.def");
+        var selection = new Dictionary<string, List<string>>
+        {
+            { typeof(Widget).FullName, Members(typeof(Widget), ".ctor", "Add", "Count", "Name", "ReadOnlyValue") },
+            { typeof(Color).FullName, Members(typeof(Color), "value__", "Red", "Green", "Blue") },
+        };
+
+        Assert.Equal(0, new CopyBook().CreateCopyBook(typeof(Widget).Assembly, def, selection, true));
+
+        string text = File.ReadAllText(def);
+        foreach (string line in new[] {
+            "           OBJECT @ASSEMBLY", "           NAME    \"@Tests\"",
+            "           NAMESPACE \"Samples\"", "           CLASS     \"Widget\"", "           MODULE    \"Tests.dll\"",
+            "           CONSTRUCTOR, 0, @CONSTRUCTOR1", "           CONSTRUCTOR, 0, @CONSTRUCTOR2",
+            "           METHOD, 0, \"@Add\"", "               \"double\" @total, TYPE 16389", "           RETURNING \"int\", TYPE 3",
+            "           FIELD,  0, @Count", "           PROPERTY_GET, 0, @Name", "           PROPERTY_PUT, 0, @Name",
+            "           PROPERTY_GET, 0, @ReadOnlyValue", "           CLASS     \"Color\"", "           ENUMERATOR,",
+            "      * \"int Color_Green\"", "               @Color_Green,".PadRight(71) + "5" })
+        {
+            Assert.Contains(line, text);
+        }
+        Assert.DoesNotContain("@Paint", text);
+        Assert.DoesNotContain("@Label", text);
+        Assert.DoesNotContain("PROPERTY_PUT, 0, @ReadOnlyValue", text);
+    }
+
+    [Fact]
+    public void BuildsTheEventHandlerAssemblyThatPassesEachEventToCallback()
+    {
+        string folder = Run.NewFolder();
+        string def = Path.Combine(folder, "Tests.def");
+        var book = new CopyBook { ILASMExecutable = "ilasm" };
+        var selection = new Dictionary<string, List<string>> { { typeof(Widget).FullName, Members(typeof(Widget), "Changed", "Moved") } };
+
+        Assert.Equal(0, book.CreateCopyBook(typeof(Widget).Assembly, def, selection, true));
+
+        var ids = Regex.Matches(File.ReadAllText(def), @"EVENT, *(-?\d+), @(\w+)").Cast<Match>()
+            .ToDictionary(m => m.Groups[2].Value, m => int.Parse(m.Groups[1].Value));
+        Type handlers = Assembly.LoadFrom(Path.Combine(folder, "WidgetEvents.dll")).GetType("Samples.WidgetEvents");
+        var calls = new List<Tuple<int, object[]>>();
+        handlers.GetField("Callback").SetValue(null, new Action<int, object[]>((id, args) => calls.Add(Tuple.Create(id, args))));
+        var widget = new Widget();
+        foreach (string name in new[] { "Changed", "Moved" })
+        {
+            EventInfo evt = typeof(Widget).GetEvent(name);
+            evt.AddEventHandler(widget, Delegate.CreateDelegate(evt.EventHandlerType, handlers.GetMethod("Widget_" + name)));
+        }
+
+        widget.Raise();
+
+        Assert.Equal(2, calls.Count);
+        Assert.Equal(ids["Widget_Changed"], calls[0].Item1);
+        Assert.Equal(new object[] { widget, EventArgs.Empty }, calls[0].Item2);
+        Assert.Equal(ids["Widget_Moved"], calls[1].Item1);
+        Assert.Equal(new object[] { 7, Color.Blue }, calls[1].Item2);
+        Assert.False(File.Exists(Path.Combine(folder, "WidgetEvents.il")));
+    }
+
+    [Fact]
+    public void AnAssemblerThatCannotBeStartedFailsTheCopyBook()
+    {
+        var book = new CopyBook { ILASMExecutable = "no-such-assembler" };
+        var selection = new Dictionary<string, List<string>> { { typeof(Widget).FullName, Members(typeof(Widget), "Changed") } };
+
+        Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, Path.Combine(Run.NewFolder(), "Tests.def"), selection, true));
+        Assert.Contains("no-such-assembler", book.GetLastErrorMessage());
+    }
+}
