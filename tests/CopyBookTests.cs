@@ -32,8 +32,8 @@ public class CopyBookTests
 
         string text = File.ReadAllText(def);
         foreach (string line in new[] {
-            "           OBJECT @ASSEMBLY", "           NAME    \"@Tests\"",
-            "           NAMESPACE \"Samples\"", "           CLASS     \"Widget\"", "           MODULE    \"Tests.dll\"",
+            "           OBJECT @ASSEMBLY", "           NAME    \"@Samples\"",
+            "           NAMESPACE \"Samples\"", "           CLASS     \"Widget\"", "           MODULE    \"Samples.dll\"",
             "           CONSTRUCTOR, 0, @CONSTRUCTOR1", "           CONSTRUCTOR, 0, @CONSTRUCTOR2",
             "           METHOD, 0, \"@Add\"", "               \"double\" @total, TYPE 16389", "           RETURNING \"int\", TYPE 3",
             "           FIELD,  0, @Count", "           PROPERTY_GET, 0, @Name", "           PROPERTY_PUT, 0, @Name",

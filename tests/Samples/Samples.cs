@@ -14,6 +14,7 @@ namespace Samples
 
         public int Add(int value, ref double total) { return value; }
         public void Paint(Color color) { }
+        public Part Attach(Part part) { return part; }
 
         public string Name { get; set; }
         public int ReadOnlyValue { get { return Count; } }
@@ -26,5 +27,12 @@ namespace Samples
             Changed(this, EventArgs.Empty);
             Moved(7, Color.Blue);
         }
+    }
+
+    public class Part
+    {
+        public string Id;
+        public Color Shade { get; set; }
+        public void Polish() { }
     }
 }
