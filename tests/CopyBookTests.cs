@@ -88,4 +88,60 @@ public class CopyBookTests
         Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, Path.Combine(Run.NewFolder(), "Tests.def"), selection, true));
         Assert.Contains("no-such-assembler", book.GetLastErrorMessage());
     }
+
+    static StoredObjectInfo Stored(Type type, params string[] names)
+    {
+        return new StoredObjectInfo(type, Members(type, names), true);
+    }
+
+    [Fact]
+    public void WritesTheNetObjectCopyBookAndAppendsWithRepeatedMembersCommentedOut()
+    {
+        string path = Path.Combine(Run.NewFolder(), "netobject.def");
+        var book = new CopyBook();
+        var stored = new Dictionary<string, StoredObjectInfo>
+        {
+            { "Samples.Part", Stored(typeof(Part), "Polish", "Id", "Shade") },
+            { "Samples.Color", Stored(typeof(Color), "value__", "Red", "Green", "Blue") },
+        };
+
+        Assert.Equal(0, book.CreateStoredObjectCopyBook(path, stored, false));
+
+        string first = File.ReadAllText(path);
+        foreach (string line in new[] {
+            "           CLASS \"NETOBJECT\"", "      * Definitions for Part", "           METHOD, 0, \"@Polish\"",
+            "           FIELD,  0, @Id", "           PROPERTY_GET, 0, @Shade", "           PROPERTY_PUT, 0, @Shade",
+            "      * Enumerator: Color", "               @Color_Green,".PadRight(71) + "5" })
+        {
+            Assert.Contains(line, first);
+        }
+
+        stored = new Dictionary<string, StoredObjectInfo>
+        {
+            { "Samples.Part", Stored(typeof(Part), "Polish", "Id") },
+            { "Samples.Widget", Stored(typeof(Widget), "Paint", "Count") },
+        };
+        Assert.Equal(0, book.CreateStoredObjectCopyBook(path, stored, true));
+
+        string appended = File.ReadAllText(path).Substring(first.Length);
+        string nl = Environment.NewLine;
+        Assert.DoesNotContain("CLASS \"NETOBJECT\"", appended);
+        Assert.Contains("      * This member is already in the file" + nl + "      ** [Class: NETOBJECT] Void Polish()" + nl + "      *     METHOD, 0, \"@Polish\"", appended);
+        Assert.Contains("      * This member is already in the file" + nl + "      *     FIELD,  0, @Id", appended);
+        Assert.Contains(nl + "           METHOD, 0, \"@Paint\"", appended);
+        Assert.Contains(nl + "           FIELD,  0, @Count", appended);
+    }
+
+    [Fact]
+    public void WritingIntoAFolderThatIsNotThereReturnsOneWithTheReason()
+    {
+        string path = Path.Combine(Run.NewFolder(), "missing", "Samples.def");
+        var book = new CopyBook();
+        Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, path, new Dictionary<string, List<string>>(), true));
+        Assert.StartsWith("CopyBook File Create Error: ", book.GetLastErrorMessage());
+
+        book = new CopyBook();
+        Assert.Equal(1, book.CreateStoredObjectCopyBook(path, new Dictionary<string, StoredObjectInfo>(), false));
+        Assert.StartsWith("NETOBJECT CopyBook File Overwrite Error: ", book.GetLastErrorMessage());
+    }
 }
