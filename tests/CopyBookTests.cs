@@ -120,6 +120,7 @@ public class CopyBookTests
         {
             { "Samples.Part", Stored(typeof(Part), "Polish", "Id") },
             { "Samples.Widget", Stored(typeof(Widget), "Paint", "Count") },
+            { "Samples.Color", Stored(typeof(Color), "value__", "Red", "Green", "Blue") },
         };
         Assert.Equal(0, book.CreateStoredObjectCopyBook(path, stored, true));
 
@@ -130,6 +131,7 @@ public class CopyBookTests
         Assert.Contains("      * This member is already in the file" + nl + "      *     FIELD,  0, @Id", appended);
         Assert.Contains(nl + "           METHOD, 0, \"@Paint\"", appended);
         Assert.Contains(nl + "           FIELD,  0, @Count", appended);
+        Assert.DoesNotContain("Enumerator: Color", appended);
     }
 
     [Fact]
@@ -140,7 +142,6 @@ public class CopyBookTests
         Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, path, new Dictionary<string, List<string>>(), true));
         Assert.StartsWith("CopyBook File Create Error: ", book.GetLastErrorMessage());
 
-        book = new CopyBook();
         Assert.Equal(1, book.CreateStoredObjectCopyBook(path, new Dictionary<string, StoredObjectInfo>(), false));
         Assert.StartsWith("NETOBJECT CopyBook File Overwrite Error: ", book.GetLastErrorMessage());
     }

@@ -13,9 +13,9 @@ public class LauncherTests
         string path = Path.Combine(Run.Bin, exe);
         long size = Assembly.LoadFrom(path).GetManifestResourceStream("AcuNet").Length;
 
-        string[] lines = Run.Mono(path, "-int:5 -string:abc -d -long:-7 -double:1.5 -flds");
+        string[] lines = Run.Mono(path, "-int:5 -string:abc -d -byte:25 -e -long:-7 -double:1.5 -flds");
 
-        Assert.Matches("^CVM stand-in: program .+\\.acu, " + size + " bytes, command line \"-d\", 4 parameters$", lines[0]);
-        Assert.Equal(new[] { "5", "abc", "-7", "1.5" }, lines.Skip(1));
+        Assert.Matches("^CVM stand-in: program .+\\.acu, " + size + " bytes, command line \"-d -e\", 5 parameters$", lines[0]);
+        Assert.Equal(new[] { "5", "abc", "25", "-7", "1.5" }, lines.Skip(1));
     }
 }

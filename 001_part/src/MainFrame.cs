@@ -85,13 +85,13 @@ public class MainFrame {
                 }
 
                 if ((ar.Length > 6) && (ar.Substring(0,6) == "-byte:")) {
-                   // Only the first character after "-byte:" is converted, so "-byte:25" yields 2.
-                   parms[++rx] = Convert.ToByte(ar.Substring(6,1));
+                   parms[++rx] = Convert.ToByte(ar.Substring(6));
                    continue;
                 }
 
-                // Untyped options are appended with no separator, so "-a" and "-b" reach
-                // Initialize as "-ab".
+                // Untyped options are separated by one space.
+                if (args2.Length > 0)
+                   args2.Append(' ');
                 args2.Append(ar);
 
              }

@@ -91,13 +91,12 @@ public class MainFrame
 
 		                } else if ((arg.Length > 6) && (arg.Substring (0, 6) == "-byte:")) {
 		                        procParams++;
-		                        // Only the first character after the prefix is converted, so
-		                        // "-byte:42" yields 4.
-		                        pparams [procParams] = System.Convert.ToByte (arg.Substring (6, 1));
+		                        pparams [procParams] = System.Convert.ToByte (arg.Substring (6));
 
 		                } else {
-		                        // Untyped arguments are appended with no separator, so "a" and "b"
-		                        // become "ab".
+		                        // Untyped arguments are separated by one space.
+		                        if (appCommandLine.Length > 0)
+		                                appCommandLine.Append (' ');
 		                        appCommandLine.Append (arg);
 		                }
 

@@ -61,9 +61,7 @@ namespace NetCopyBook
             }
             catch (Exception e)
             {
-                // The message is appended with += here rather than replaced, so text from an
-                // earlier failure on the same instance stays in front of it.
-                LastErrorMessage += "CopyBook File Create Error";
+                LastErrorMessage = "CopyBook File Create Error";
                 if (e.Message.Length > 0)
                     LastErrorMessage += ": " + e.Message;
                 return 1;
@@ -142,7 +140,7 @@ namespace NetCopyBook
                 }
                 catch (Exception e)
                 {
-                    LastErrorMessage += "NETOBJECT CopyBook File Overwrite Error";
+                    LastErrorMessage = "NETOBJECT CopyBook File Overwrite Error";
                     if (e.Message.Length > 0)
                         LastErrorMessage += ": " + e.Message;
                     return 1;
@@ -175,7 +173,7 @@ namespace NetCopyBook
                 }
                 catch (Exception e)
                 {
-                    LastErrorMessage += "NETOBJECT CopyBook File Read Error";
+                    LastErrorMessage = "NETOBJECT CopyBook File Read Error";
                     if (e.Message.Length > 0)
                         LastErrorMessage += ": " + e.Message;
                     return 1;
@@ -204,7 +202,7 @@ namespace NetCopyBook
                 }
                 catch (Exception e)
                 {
-                    LastErrorMessage += "NETOBJECT CopyBook File Append Error";
+                    LastErrorMessage = "NETOBJECT CopyBook File Append Error";
                     if (e.Message.Length > 0)
                         LastErrorMessage += ": " + e.Message;
                     return 1;
@@ -233,8 +231,7 @@ namespace NetCopyBook
         }  // CreateStoredObjectCopyBook
 
         /// <summary>
-        /// Holds only the last failure, or an accumulation of messages built with +=; it stays null
-        /// if nothing has failed.
+        /// Holds the last failure; it stays null if nothing has failed.
         /// </summary>
         public string GetLastErrorMessage()
         {

@@ -7,8 +7,7 @@ namespace NetCopyBook
     public class StoredObjectInfo
     {
         /// <summary>
-        /// This flag is set for a duplicate enum but is never read by WriteToFile, so the enum is
-        /// still written out.
+        /// Set for an enum already in the file; WriteToFile then writes nothing.
         /// </summary>
         private bool IsDuplicate;
         private bool Prop_DeclaredOnly = true; 
@@ -79,6 +78,8 @@ namespace NetCopyBook
 
         public void WriteToFile(TextWriter CopyBookFile)
         {
+            if (IsDuplicate)
+                return;
             // The "* Enumerator:" banner text is what GetExistingMembers looks for, so it must
             // stay the same.
             if (!Prop_Type.IsEnum)
