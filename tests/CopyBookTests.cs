@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,14 @@ using System.Text.RegularExpressions;
 using NetCopyBook;
 using Samples;
 using Xunit;
+
+public class Report : System.Drawing.Printing.PrintDocument { }
+
+public class Table
+{
+    public int this[int row] { get { return row; } }
+    public string this[string key] { get { return key; } set { } }
+}
 
 public class CopyBookTests
 {
@@ -29,6 +38,14 @@ public class CopyBookTests
         };
 
         Assert.Equal(0, new CopyBook().CreateCopyBook(typeof(Widget).Assembly, def, selection, true));
+
+        // A base class from the drawing library marks the class VISUAL; an overloaded indexer is written.
+        string tests = Path.Combine(Run.NewFolder(), "Tests.def");
+        selection = new Dictionary<string, List<string>> { { typeof(Report).FullName, new List<string>() }, { typeof(Table).FullName, Members(typeof(Table), "Item") } };
+        Assert.Equal(0, new CopyBook().CreateCopyBook(typeof(Report).Assembly, tests, selection, true));
+        string[] written = File.ReadAllLines(tests);
+        Assert.Equal("           VISUAL", written[Array.IndexOf(written, "           CLASS     \"Report\"") + 2]);
+        Assert.Equal(2, written.Count(l => l == "           PROPERTY_GET, 0, @Item"));
 
         string text = File.ReadAllText(def);
         foreach (string line in new[] {
@@ -87,6 +104,14 @@ public class CopyBookTests
 
         Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, Path.Combine(Run.NewFolder(), "Tests.def"), selection, true));
         Assert.Contains("no-such-assembler", book.GetLastErrorMessage());
+
+        // An assembler that fails with a long report: the whole report is kept.
+        string assembler = Path.Combine(Run.NewFolder(), "assembler");
+        File.WriteAllText(assembler, "#!/bin/sh\nprintf '%02000d' 0\nexit 1\n");
+        Process.Start("chmod", "+x \"" + assembler + "\"").WaitForExit();
+        book.ILASMExecutable = assembler;
+        Assert.Equal(1, book.CreateCopyBook(typeof(Widget).Assembly, Path.Combine(Run.NewFolder(), "Tests.def"), selection, true));
+        Assert.EndsWith(" exited with 1\n" + new string('0', 2000), book.GetLastErrorMessage());
     }
 
     static StoredObjectInfo Stored(Type type, params string[] names)
@@ -103,6 +128,7 @@ public class CopyBookTests
         {
             { "Samples.Part", Stored(typeof(Part), "Polish", "Id", "Shade") },
             { "Samples.Color", Stored(typeof(Color), "value__", "Red", "Green", "Blue") },
+            { "Table", Stored(typeof(Table), "Item") },
         };
 
         Assert.Equal(0, book.CreateStoredObjectCopyBook(path, stored, false));
@@ -115,6 +141,7 @@ public class CopyBookTests
         {
             Assert.Contains(line, first);
         }
+        Assert.Equal(2, Regex.Matches(first, "PROPERTY_GET, 0, @Item").Count);
 
         stored = new Dictionary<string, StoredObjectInfo>
         {

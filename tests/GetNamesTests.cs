@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using netcopybook;
@@ -28,10 +29,21 @@ public class GetNamesTests
     }
 
     [Fact]
-    public void AnAssemblyThatIsNotThereGivesMinusOneAndTheReason()
+    public void AnAssemblyThatIsNotThereOrHasATypeThatCannotBeLoadedGivesMinusOneAndTheReason()
     {
         var names = new GetNames();
-        string path = Path.Combine(Run.NewFolder(), "Missing.dll");
+        string folder = Run.NewFolder();
+        string path = Path.Combine(folder, "Missing.dll");
+
+        Assert.Equal(-1, names.GetNameSpaceClasses(ref path, false));
+        Assert.False(string.IsNullOrEmpty(names.GetLastErrorMessage()));
+
+        // Broken.dll's only type derives from a class of an assembly that is not there.
+        File.WriteAllText(Path.Combine(folder, "Broken.il"), ".assembly extern Missing {}\n.assembly Broken {}\n.class public Derived extends [Missing]Base {}\n");
+        var ilasm = new ProcessStartInfo("ilasm", "/dll Broken.il") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+        using (Process process = Process.Start(ilasm)) { process.StandardOutput.ReadToEnd(); process.WaitForExit(); }
+        names = new GetNames();
+        path = Path.Combine(folder, "Broken.dll");
 
         Assert.Equal(-1, names.GetNameSpaceClasses(ref path, false));
         Assert.False(string.IsNullOrEmpty(names.GetLastErrorMessage()));

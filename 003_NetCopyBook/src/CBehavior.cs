@@ -80,6 +80,7 @@ namespace NetCopyBook
 			}
 			catch (Exception ex )
 			{
+				this.rdr.Close();
 				// Prefers the inner exception's message, then the outer one, then a fixed text, so
 				// the message is never left empty after a failure.
 				Exception	ex2 = ex.InnerException;

@@ -285,12 +285,9 @@ namespace NetCopyBook
                             // Color" from "* Enumerator: Color"; it is trimmed before it is
                             // stored.
                             namepos = TextLine.IndexOf(":") + 1;
-                            MemberName = TextLine.Substring(namepos);
-                            // The duplicate check uses the untrimmed name while the list holds
-                            // trimmed names, so a name with surrounding spaces can be added more
-                            // than once.
+                            MemberName = TextLine.Substring(namepos).Trim();
                             if (! EMList.Contains(MemberName))
-                                EMList.Add(MemberName.Trim());
+                                EMList.Add(MemberName);
                             State = ReadStates.rsSkipEnum;
                             break;
                         }

@@ -142,7 +142,7 @@ namespace NetCopyBook
                 {
                     // The field is looked up again by name without IgnoreCase, so a name differing
                     // only in case resolves to the exact match.
-                    TypeField = MemberInfo.ReflectedType.GetField(MemberInfo.Name, GetFlags);
+                    TypeField = MemberInfo.ReflectedType.GetField(MemberInfo.Name, GetFlags | BindingFlags.FlattenHierarchy);
                     if ((TypeField != null))
                     {
                         EnumType = Type.GetTypeCode(TypeField.FieldType);
@@ -182,9 +182,8 @@ namespace NetCopyBook
             {
                 if (MemberInfo.MemberType == MemberTypes.Property && StObjInfo.SelectedMembers.Contains(MemberInfo.ToString()))
                 {
-                    // A property with several matching names, such as an indexer overload, makes
-                    // GetProperty throw AmbiguousMatchException.
-                    PropertyInfo TypeProperty = MemberInfo.ReflectedType.GetProperty(MemberInfo.Name, GetFlags | BindingFlags.FlattenHierarchy | BindingFlags.IgnoreCase);
+                    // The member itself is the property, so indexer overloads stay apart.
+                    PropertyInfo TypeProperty = (PropertyInfo)MemberInfo;
                     if (TypeProperty != null)
                     {
                         PropertyDefEntry PropertyVar = new PropertyDefEntry();

@@ -30,6 +30,11 @@ namespace netcopybook
 			if (fromCache)
 			{
 				DirectoryInfo di = new DirectoryInfo(dirName);
+				if (!di.Exists)
+				{
+					this.lastErrorMsg = "Cache folder not found: " + dirName;
+					return -1;
+				}
 				DirectoryInfo[] lstDir = di.GetDirectories();					
 
 				foreach (DirectoryInfo localDir in lstDir)
@@ -71,6 +76,7 @@ namespace netcopybook
 					this.lastErrorMsg = "Assembly not found";
 					return -1;
 				}
+				this.typeEnum = assy.GetTypes();
 			}
 			catch (Exception ex )
 			{
@@ -92,7 +98,6 @@ namespace netcopybook
 						lastErrorMsg = "CopyBook File Open Error";
 				return -1;
 			}
-			this.typeEnum = assy.GetTypes();
 			// Set to -1 so that the first GetNextNameSpace call returns the type at index 0.
 			this.nextType = -1;
 			this.totalType = typeEnum.Length;

@@ -68,9 +68,8 @@ namespace NetCopyBook
         public GenCopyBook(System.Reflection.Assembly assy)
         {
             CopyBookAssembly = assy;
-            // Starts at 256 characters and can grow to 1024. An Append past that maximum throws
-            // ArgumentOutOfRangeException.
-            ErrorDescription = new System.Text.StringBuilder(256, 1024);
+            // Starts at 256 characters and grows as errors are gathered.
+            ErrorDescription = new System.Text.StringBuilder(256);
         }
         public bool DebugEventDLL
         {
@@ -166,9 +165,9 @@ namespace NetCopyBook
                 CopyBookFile.WriteLine("           MODULE    \"" + thisType.Module.Name + '"');
                 if (thisType.BaseType != null)
                 {
-                    // A VISUAL line is written only when the base type equals one of these three
-                    // lookups.
-                    if (thisType.BaseType == Type.GetType("System.Windows.Forms") || thisType.BaseType == Type.GetType("System.Drawing.Printing") || thisType.BaseType == Type.GetType("System.Drawing"))
+                    // A VISUAL line is written only when the base type is in one of these three
+                    // namespaces.
+                    if (thisType.BaseType.Namespace == "System.Windows.Forms" || thisType.BaseType.Namespace == "System.Drawing.Printing" || thisType.BaseType.Namespace == "System.Drawing")
                     {
                         CopyBookFile.WriteLine("           VISUAL\r\n");
                     }
@@ -299,7 +298,7 @@ namespace NetCopyBook
                             try
                             {
                                 System.Reflection.PropertyInfo Prop;
-                                Prop = NextMember.ReflectedType.GetProperty(NextMember.Name, BindFlags | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.IgnoreCase);
+                                Prop = (System.Reflection.PropertyInfo)NextMember;
                                 if (Prop != null)
                                 {
                                     TypeCode TempType = Type.GetTypeCode(Prop.PropertyType);
