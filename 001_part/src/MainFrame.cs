@@ -158,6 +158,7 @@ public class MainFrame {
          if (!A_Init) {
     	      Console.WriteLine(cvm.LastErrorMsg);
     	      Console.WriteLine("Initialization failed");
+    	      File.Delete(tmpDLL);
     	      return;
          }
 

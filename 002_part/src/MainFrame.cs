@@ -31,9 +31,6 @@ public class MainFrame
 		// deleted by name after the call.
 		String outname = tfc.AddExtension("acu", true);
 
-		// Setup a writer for the file that will be saved to the temp directory.
-		FileStream fs_out = new FileStream(outname, FileMode.Create);
-		BinaryWriter bw_out = new BinaryWriter(fs_out);
 		int	garrerendll_size = 1;
 
 		string exceptionMessage = "";
@@ -136,6 +133,10 @@ public class MainFrame
 		// and the read below fails.
 		acustream = asm.GetManifestResourceStream ("AcuNet");
 
+		// Setup a writer for the file that will be saved to the temp directory.
+		FileStream fs_out = new FileStream(outname, FileMode.Create);
+		BinaryWriter bw_out = new BinaryWriter(fs_out);
+
 		// Starts at 1 only so the loop runs once; each read of up to 8192 bytes resets it.
 		while (garrerendll_size > 0) {
 			try {
@@ -183,6 +184,7 @@ public class MainFrame
 		if (exitProc == false) {
 			Console.WriteLine (cvm.LastErrorMsg);
 			Console.WriteLine ("Initialization failed");
+			File.Delete (outname);
 		}
 		else {
 			// Now make the actual call to the program, using
