@@ -18,7 +18,7 @@ public class MainFrame {
           byte[] lfld = null;
           object[] lflds = null;
           int rx = -1;
-          int readiX = 1;
+          int bytesRead = 1;
           acucobol.errorTypes status;
           string em = "";
           StringBuilder args2 = new StringBuilder(256);
@@ -45,7 +45,7 @@ public class MainFrame {
                 }
 
                 if ((ar.Length > 8) && (ar.Substring(0,8) == "-string:")) {
-                   parms[++rx] = Convert.ToString(ar.Substring(8,ar.Length-8));
+                   parms[++rx] = ar.Substring(8);
                    continue;
                 }
 
@@ -125,13 +125,13 @@ public class MainFrame {
           FileStream fs = new FileStream(tmpDLL, FileMode.CreateNew);
           BinaryWriter bw = new BinaryWriter(fs);
 
-          // readiX starts at 1 so the loop runs once; a Read returning 0 marks the end of the
+          // bytesRead starts at 1 so the loop runs once; a Read returning 0 marks the end of the
           // resource.
-          while (readiX > 0) {
+          while (bytesRead > 0) {
             try {
-             readiX = str.Read(b, 0, 8192);
-             if (readiX > 0)
-               bw.Write(b, 0, readiX);
+             bytesRead = str.Read(b, 0, b.Length);
+             if (bytesRead > 0)
+               bw.Write(b, 0, bytesRead);
           } catch(Exception ex) {
               Exception e2 = ex.InnerException;
               if (e2 != null && e2.Message.Length > 0) {
@@ -174,7 +174,7 @@ public class MainFrame {
 
          File.Delete(tmpDLL);
 
-         // Since rx is a count here, a single typed option is never printed.
+         // Since rx is a count here, nothing is printed when no typed option was given.
          if (rx > 0 && dumpLflds == true) {
             for(i=0; i<rx; i++)
                Console.WriteLine(lflds[i]);

@@ -31,14 +31,14 @@ public class MainFrame
 		// deleted by name after the call.
 		String outname = tfc.AddExtension("acu", true);
 
-		int	garrerendll_size = 1;
+		int	bytesRead = 1;
 
 		string exceptionMessage = "";
 
 		acucobol.CVM cvm;
 
 		byte[] tbit = null;
-		int boogie = 0;
+		int exitCode = 0;
 
 		if (args != null && args.Length > 0) {
 
@@ -56,7 +56,7 @@ public class MainFrame
 
 		                } else if ((arg.Length > 8) && (arg.Substring (0, 8) == "-string:")) {
 		                        procParams++;
-		                        pparams [procParams] = System.Convert.ToString (arg.Substring (8, arg.Length-8));
+		                        pparams [procParams] = arg.Substring (8);
 
 		                } else if ((arg.Length > 6) && (arg.Substring (0, 6) == "-uint:")) {
 		                        procParams++;
@@ -138,13 +138,13 @@ public class MainFrame
 		BinaryWriter bw_out = new BinaryWriter(fs_out);
 
 		// Starts at 1 only so the loop runs once; each read of up to 8192 bytes resets it.
-		while (garrerendll_size > 0) {
+		while (bytesRead > 0) {
 			try {
-				garrerendll_size = acustream.Read (acustreambuffer, 0, 8192);
-				if (garrerendll_size > 0) {
+				bytesRead = acustream.Read (acustreambuffer, 0, acustreambuffer.Length);
+				if (bytesRead > 0) {
 					// Only the bytes read on this pass are written; the final read returns 0,
 					// which ends the loop.
-					bw_out.Write (acustreambuffer, 0, garrerendll_size);
+					bw_out.Write (acustreambuffer, 0, bytesRead);
 				} 
 			}
 
@@ -190,7 +190,7 @@ public class MainFrame
 			// Now make the actual call to the program, using
 			// the cvm.Call function. The first argument is the
 			// name of the extracted cobol program to call.
-			errortype = cvm.Call (outname, ref stacker, ref tbit, null, ref boogie);
+			errortype = cvm.Call (outname, ref stacker, ref tbit, null, ref exitCode);
 
 			// If the call type is acucobol.errorTypes.OKAY, 
 			// the call executed properly. Otherwise something
