@@ -159,9 +159,7 @@ namespace NetCopyBook
                                EnumDefEntry EnumVar = new EnumDefEntry();
                                EnumVar.TypeName = VarName;
                                EnumVar.Name = StObjInfo.Type.Name + "_" + MemberInfo.Name;
-                               // For a static enum field the object passed to GetValue is ignored,
-                               // so handing it the TypeCode still yields the named constant.
-                               VarTypeValue = TypeField.GetValue(EnumType);
+                               VarTypeValue = TypeField.GetValue(null);
                                EnumVar.EnumValueStr = NDGUtils.FieldValueToString(EnumType, ref VarTypeValue);
                                StObjInfo.AddDefEntry(EnumVar);
                             }

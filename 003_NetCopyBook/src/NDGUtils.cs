@@ -363,7 +363,7 @@ namespace NetCopyBook
                         // The field is looked up again by name with bf, which lacks
                         // FlattenHierarchy, so inherited static fields can return null and are
                         // skipped.
-                        FieldInfo fieldinfo = (FieldInfo)(memberinfo.ReflectedType.GetField(memberinfo.Name, bf));
+                        FieldInfo fieldinfo = memberinfo.ReflectedType.GetField(memberinfo.Name, bf);
                         if (fieldinfo != null)
                         {
                             TypeCode FieldTypeCode = Type.GetTypeCode(fieldinfo.FieldType);
@@ -394,8 +394,8 @@ namespace NetCopyBook
                         // property is skipped and the loop goes on.
                         try
                         {
-                            PropertyInfo propertyinfo = (PropertyInfo)(memberinfo.ReflectedType.GetProperty(memberinfo.Name,
-                                                   bf | BindingFlags.FlattenHierarchy | BindingFlags.IgnoreCase));
+                            PropertyInfo propertyinfo = memberinfo.ReflectedType.GetProperty(memberinfo.Name,
+                                                   bf | BindingFlags.FlattenHierarchy | BindingFlags.IgnoreCase);
                             if (propertyinfo != null)
                             {
                                 TypeCode FieldTypeCode = Type.GetTypeCode(propertyinfo.PropertyType);
@@ -424,7 +424,7 @@ namespace NetCopyBook
                         {
                             EventInfo eventinfo;
 
-                            eventinfo = (EventInfo)(memberinfo.ReflectedType.GetEvent(memberinfo.Name, bf | BindingFlags.IgnoreCase));
+                            eventinfo = memberinfo.ReflectedType.GetEvent(memberinfo.Name, bf | BindingFlags.IgnoreCase);
                             if (eventinfo != null)
                             {
                                 // An event's types come from the Invoke method of its delegate

@@ -195,9 +195,9 @@ namespace NetCopyBook
                 System.Reflection.BindingFlags BindFlags = System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
                 // This set adds FlattenHierarchy and IgnoreCase to BindFlags. Because DeclaredOnly
                 // is also set, only members declared on this type are listed.
-                System.Reflection.BindingFlags Debugstruct = System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.IgnoreCase;
+                System.Reflection.BindingFlags MemberFlags = System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.IgnoreCase;
 
-                System.Reflection.MemberInfo[] AllMembers = thisType.GetMembers(Debugstruct);
+                System.Reflection.MemberInfo[] AllMembers = thisType.GetMembers(MemberFlags);
                 foreach (System.Reflection.MemberInfo NextMember in AllMembers)
                 {
                     //Fields...
@@ -235,7 +235,7 @@ namespace NetCopyBook
                                     CopyBookFile.WriteLine("      * \"" + EnumType + " " + CName + '"');
                                     CopyBookFile.WriteLine("           ENUMERATOR,");
 
-                                    object TempData = NextField.GetValue(TempType);
+                                    object TempData = NextField.GetValue(null);
                                     string TempString = NDGUtils.FieldValueToString(TempType, ref TempData);
                                     //Pad out the assign line to 72 characters if required and split if longer
                                     CName = "               @" + CName + ",";
@@ -527,7 +527,7 @@ namespace NetCopyBook
                 CopyBookFile.WriteLine("               \"" + NDGUtils.GetCOBOLCopyBookType(ParamType) + "\" @" + Parameter.Name + ", TYPE " + NDGUtils.GetCOBOLCopyBookTypeCode(ParamType, isByRef));
             }
             System.TypeCode ReturnType;
-            if (((Method != null)))
+            if (Method != null)
             {
                 // Void methods get no RETURNING line.
                 if (Method.ReturnType.ToString() != "System.Void")
