@@ -14,7 +14,12 @@ public class Overloads
     public void Put<T>(T value) { }
 }
 
-public class Holder
+public class Keeper
+{
+    public static System.Text.Encoding Shared;
+}
+
+public class Holder : Keeper
 {
     public Holder(Uri address) { }
     public Version Version;
@@ -24,6 +29,8 @@ public class Holder
     public Part Attach(Part part, int count, string name) { return part; }
     public T Make<T>(Exception error) { return default(T); }
     public void Skipped(TimeZone zone) { }
+    public System.IO.Stream this[int index] { get { return null; } }
+    public AppDomain this[string name] { get { return null; } }
 }
 
 public class NDGUtilsTests
@@ -53,12 +60,13 @@ public class NDGUtilsTests
     [Fact]
     public void FindStoredObjectsListsTheObjectTypesOfTheSelectedMembersOnce()
     {
-        var selection = CopyBookTests.Members(typeof(Holder), ".ctor", "Version", "Parts", "Random", "Failed", "Attach", "Make");
+        var selection = CopyBookTests.Members(typeof(Holder), ".ctor", "Version", "Parts", "Random", "Failed", "Attach", "Make", "Item");
+        selection.AddRange(CopyBookTests.Members(typeof(Keeper), "Shared"));
         var found = new List<string>();
 
-        NDGUtils.FindStoredObjects(typeof(Holder).Assembly, new KeyValuePair<string, List<string>>(typeof(Holder).FullName, selection), found, true, false);
+        NDGUtils.FindStoredObjects(typeof(Holder).Assembly, new KeyValuePair<string, List<string>>(typeof(Holder).FullName, selection), found, false, false);
 
-        Assert.Equal(new[] { "Samples.Part", "System.Object", "System.Random", "System.UnhandledExceptionEventArgs", "System.Uri", "System.Version" },
+        Assert.Equal(new[] { "Samples.Part", "System.AppDomain", "System.IO.Stream", "System.Object", "System.Random", "System.Text.Encoding", "System.UnhandledExceptionEventArgs", "System.Uri", "System.Version" },
                      found.OrderBy(n => n, StringComparer.Ordinal));
     }
 }

@@ -360,10 +360,9 @@ namespace NetCopyBook
                 {
                     if (memberinfo.MemberType == MemberTypes.Field && MemberNames.Contains(memberinfo.ToString()))
                     {
-                        // The field is looked up again by name with bf, which lacks
-                        // FlattenHierarchy, so inherited static fields can return null and are
-                        // skipped.
-                        FieldInfo fieldinfo = memberinfo.ReflectedType.GetField(memberinfo.Name, bf);
+                        // The field is looked up again by name, with FlattenHierarchy so that
+                        // inherited static fields are found too.
+                        FieldInfo fieldinfo = memberinfo.ReflectedType.GetField(memberinfo.Name, bf | BindingFlags.FlattenHierarchy);
                         if (fieldinfo != null)
                         {
                             TypeCode FieldTypeCode = Type.GetTypeCode(fieldinfo.FieldType);
@@ -390,12 +389,10 @@ namespace NetCopyBook
                 {
                     if (memberinfo.MemberType == MemberTypes.Property && MemberNames.Contains(memberinfo.ToString()))
                     {
-                        // GetProperty can throw, for example on AmbiguousMatchException; such a
-                        // property is skipped and the loop goes on.
                         try
                         {
-                            PropertyInfo propertyinfo = memberinfo.ReflectedType.GetProperty(memberinfo.Name,
-                                                   bf | BindingFlags.FlattenHierarchy | BindingFlags.IgnoreCase);
+                            // The member itself is the property, so indexer overloads stay apart.
+                            PropertyInfo propertyinfo = (PropertyInfo)memberinfo;
                             if (propertyinfo != null)
                             {
                                 TypeCode FieldTypeCode = Type.GetTypeCode(propertyinfo.PropertyType);
